@@ -29,8 +29,6 @@ namespace Time2Play
             open_delegate asyncdingdong = new open_delegate(mainform.PlayDingDong);
             open_delegate asyncplayann = new open_delegate(mainform.PlayAnnouncement);
             object[] argsarray = new object[1];
-            // Unused; the fade loop reads the volume again itself.
-            int startvolume = (int)mainform.MusicPlayer.Invoke(asyncget);
 
             // Steps down while above musicvol minus fadevol and while alreadyplaying is set. With
             // musicvol 100, fadevol 60 and speed 10, it sets 100, 90 … 50, then stops at 40
@@ -65,17 +63,15 @@ namespace Time2Play
         {
             set_delegate asyncset = new set_delegate(set_volume);
             get_delegate asyncget = new get_delegate(get_volume);
-            open_delegate asyncdingdong = new open_delegate(mainform.PlayDingDong);
-            open_delegate asyncplayann = new open_delegate(mainform.PlayAnnouncement);
             object[] argsarray = new object[1];
-            int x = (int)(mainform.MusicPlayer.Invoke(asyncget));
+            int x = (int)mainform.MusicPlayer.Invoke(asyncget);
             // Clearing alreadyplaying stops the fade-in early.
             while (x < mainform.options_musicvol && mainform.alreadyplaying)
             {
                 argsarray[0] = x;
                 mainform.MusicPlayer.Invoke(asyncset, argsarray);
                 Thread.Sleep(TimeSpan.FromMilliseconds(50));
-                x += (int)mainform.options_fadespeed;
+                x += mainform.options_fadespeed;
             }
             // Sets the exact target, since the last step can stop short of it or go past it.
             argsarray[0] = mainform.options_musicvol;
