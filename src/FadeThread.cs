@@ -80,9 +80,9 @@ namespace Time2Play
             mainform.anntobeplayed = "";
         }
 
-        public void set_volume(int step)
+        public void set_volume(int volume)
         {
-            mainform.SetMusicVolume(step);
+            mainform.SetMusicVolume(volume);
         }
 
         public int get_volume()
