@@ -18,11 +18,6 @@ namespace Time2Play
 		// thread method, sets up stream of audio to start channel
 		public void CaptureBufferControl()
 		{
-			int rdpos,cappos;
-
-			MainForm.cap_buf.GetCurrentPosition(out rdpos, out cappos);
-			MainForm.play_buf.GetCurrentPosition(out rdpos, out cappos);
-			
 			// get audio input into capture buffer
 			MainForm.cap_buf.Start(true);
 
@@ -35,8 +30,7 @@ namespace Time2Play
 				// Blocks until capture reports the buffer half filled.
 				MainForm.buffer_ready_event.WaitOne();
 
-				// This will skip to the last half of the capture buffer
-				MainForm.cap_buf.GetCurrentPosition(out rdpos, out cappos);
+				// Copy the filled first half of the capture buffer to the play buffer.
 				MainForm.cap_buf.Read(0, temp_buf, MainForm.buffersize / 2, LockFlag.None);
 				// Rewind so Write reads the copied bytes from the start.
 				temp_buf.Position = 0;
@@ -66,9 +60,6 @@ namespace Time2Play
 				// If the play buffer is gone, return without stopping either buffer.
 				if (MainForm.play_buf == null)
 					return;
-				int dump_pos, play_pos;
-				MainForm.play_buf.GetCurrentPosition(out dump_pos, out play_pos);
-
 				MemoryStream temp_buf = new MemoryStream();
 				
 				MainForm.cap_buf.Read(cap_position, temp_buf, MainForm.buffersize / 4, LockFlag.None);

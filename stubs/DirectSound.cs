@@ -55,11 +55,6 @@ namespace Microsoft.DirectX.DirectSound
 			this.byterate = byterate;
 		}
 
-		public void GetCurrentPosition(out int position, out int other)
-		{
-			position = other = (int)(passed % data.Length);
-		}
-
 		protected void Run(string variable, FileMode mode)
 		{
 			string name = Environment.GetEnvironmentVariable(variable);
