@@ -34,9 +34,9 @@ namespace Time2Play
 			Application.Run(new MainForm());
 		}
 
-		static string Setting(string name, string value)
+		static string Setting(string name, string defaultvalue)
 		{
-			return ConfigurationManager.AppSettings[name] ?? value;
+			return ConfigurationManager.AppSettings[name] ?? defaultvalue;
 		}
 
 		public MainForm()
