@@ -48,6 +48,7 @@ namespace Microsoft.DirectX.DirectSound
 		bool running;
 		Thread ticker;
 		Stream file;
+		Stopwatch clock;
 
 		public SoundBuffer(int size, int byterate)
 		{
@@ -60,6 +61,7 @@ namespace Microsoft.DirectX.DirectSound
 			string name = Environment.GetEnvironmentVariable(variable);
 			file = name == null ? Stream.Null : new FileStream(name, mode);
 			running = true;
+			clock = Stopwatch.StartNew();
 			ticker = new Thread(new ThreadStart(Tick));
 			ticker.IsBackground = true;
 			ticker.Start();
@@ -67,32 +69,37 @@ namespace Microsoft.DirectX.DirectSound
 
 		void Tick()
 		{
-			Stopwatch clock = Stopwatch.StartNew();
 			while (running)
 			{
-				lock (data)
+				Advance();
+				Thread.Sleep(10);
+			}
+		}
+
+		// Moves the cursor up to the clock.
+		protected void Advance()
+		{
+			lock (data)
+			{
+				for (; passed < clock.ElapsedMilliseconds * byterate / 1000; passed++)
 				{
-					for (; passed < clock.ElapsedMilliseconds * byterate / 1000; passed++)
+					int i = (int)(passed % data.Length);
+					if (this is CaptureBuffer)
 					{
-						int i = (int)(passed % data.Length);
-						if (this is CaptureBuffer)
+						data[i] = (byte)Math.Max(file.ReadByte(), 0);
+					}
+					else
+					{
+						file.WriteByte(data[i]);
+					}
+					foreach (BufferPositionNotify position in positions)
+					{
+						if (position.Offset == i)
 						{
-							data[i] = (byte)Math.Max(file.ReadByte(), 0);
-						}
-						else
-						{
-							file.WriteByte(data[i]);
-						}
-						foreach (BufferPositionNotify position in positions)
-						{
-							if (position.Offset == i)
-							{
-								position.Event.Set();
-							}
+							position.Event.Set();
 						}
 					}
 				}
-				Thread.Sleep(10);
 			}
 		}
 
@@ -117,6 +124,7 @@ namespace Microsoft.DirectX.DirectSound
 
 		public void Read(int offset, Stream stream, int count, LockFlag flags)
 		{
+			Advance();
 			lock (data)
 			{
 				for (int i = 0; i < count; i++)
